@@ -93,11 +93,11 @@ namespace MPPMove
                 else
                 {
                     // we are crossing physical drives (i.e. tt to sds) where we cannot move; therefore, we need to copy and delete the source directory
-                    CopyAll(new DirectoryInfo(exportDirectory), new DirectoryInfo(targetDirectory));
+                    CopyAll(new DirectoryInfo(exportDirectory), new DirectoryInfo(targetDirectory).CreateSubdirectory(Path.GetFileName(exportDirectory.TrimEnd(new char[] { '\\', '/' }))));
 
                     // The source is removed only after CopyAll returns, so a failed copy leaves it
-                    // in place. Unlike the move branch, the export folder's contents land directly
-                    // in the target, not in a subfolder named after it.
+                    // in place. As in the move branch, the export folder's contents land in a
+                    // subfolder of the target named after it.
                     Directory.Delete(exportDirectory, true);
                 }
             }

@@ -57,7 +57,7 @@ namespace MPPZip
                             {
                                 // The value is the rest of that argument, e.g. "-t D:\out" gives
                                 // "D:\out".
-                                return sArg.Replace(command, "").Trim();
+                                return sArg.Substring(sArg.IndexOf(each, StringComparison.Ordinal) + each.Length).Trim();
                             }
                         }
                     }
@@ -176,9 +176,9 @@ namespace MPPZip
                             }
                             else // copy and delete if on different drives
                             {
-                                // Without the overwrite flag, Copy throws if the target exists.
-                                // The catch then logs it, and both the zip and the export stay.
-                                File.Copy(sZipFullName, sTarget);
+                                // The overwrite flag replaces an older archive, as the move
+                                // branch does.
+                                File.Copy(sZipFullName, sTarget, true);
                                 File.Delete(sZipFullName);
                             }
                         }
