@@ -63,7 +63,7 @@ namespace Tests
         {
             using (var tool = new Tool())
             {
-                string export = tool.MakeExport(text: "one");
+                string export = tool.MakeExport("one");
                 string target = Directory.CreateDirectory(Path.Combine(tool.Dir, "my-tests")).FullName;
                 File.WriteAllText(Path.Combine(target, "data.zip"), "older");
 

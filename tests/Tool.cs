@@ -11,11 +11,11 @@ namespace Tests
     {
         public readonly string Dir = Directory.CreateTempSubdirectory("mpp-").FullName;
 
-        public string LogDir => Path.Combine(Dir, "log");
+        private string LogDir => Path.Combine(Dir, "log");
 
-        public string MakeExport(string name = "exp/data", string text = "a")
+        public string MakeExport(string text = "a")
         {
-            string export = Path.Combine(Dir, name);
+            string export = Path.Combine(Dir, "exp", "data");
             Directory.CreateDirectory(Path.Combine(export, "sub"));
             File.WriteAllText(Path.Combine(export, "a.txt"), text);
             File.WriteAllText(Path.Combine(export, "sub", "b.txt"), "b");
