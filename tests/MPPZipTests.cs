@@ -36,6 +36,12 @@ namespace Tests
 
                 AssertZip(export + ".zip");
                 Assert.True(Directory.Exists(export));
+
+                // A trailing separator still puts the archive beside the export, not inside it.
+                File.Delete(export + ".zip");
+                tool.Run("MPPZip", export + "/", "job", "step", "marshal");
+
+                AssertZip(export + ".zip");
                 Assert.Empty(tool.Entries());
             }
         }

@@ -139,8 +139,9 @@ namespace MPPZip
 
                         // The zip goes next to the export directory, e.g. C:\exp\data gives
                         // C:\exp\data.zip. This keeps it out of the folder being zipped and lets
-                        // it survive deleting the export.
-                        string sZipFullName = Path.GetDirectoryName(dirInfo.FullName) + "\\" + dirInfo.Name + ".zip";
+                        // it survive deleting the export. A trailing separator is trimmed first, so
+                        // C:\exp\data\ gives the same.
+                        string sZipFullName = Path.GetDirectoryName(dirInfo.FullName.TrimEnd('\\', '/')) + "\\" + dirInfo.Name + ".zip";
                         string sZipFileName = dirInfo.Name + ".zip";
 
                         #region create export zip
