@@ -25,10 +25,10 @@ namespace Tests
         public void Run(string tool, params string[] args)
         {
             // The tests are built in tests/bin/<configuration>/net10.0/, the tools in
-            // <NNN>_<tool>/bin/<configuration>/net48/.
+            // <tool>/bin/<configuration>/net48/.
             DirectoryInfo output = new DirectoryInfo(AppContext.BaseDirectory);
             string root = output.Parent.Parent.Parent.Parent.FullName;
-            string exe = Path.Combine(Directory.GetDirectories(root, "*_" + tool).Single(), "bin", output.Parent.Name, "net48", tool + ".exe");
+            string exe = Path.Combine(root, tool, "bin", output.Parent.Name, "net48", tool + ".exe");
 
             var start = new ProcessStartInfo("mono") { WorkingDirectory = Dir };
             start.ArgumentList.Add(exe);
